@@ -7,7 +7,7 @@ public class GameDebug : MonoBehaviour {
     /// Draws the 12 edges of the axis-aligned box with opposite corners s and e, coloured by depth.
     /// currDepth must be 0 to 9, or the colour lookup throws.
     /// </summary>
-    public void DrawCube(Vector3 s, Vector3 e, int currDepth, float dur) {
+    public void DrawCube(Vector3 s, Vector3 e, int currDepth, float dur = 0f) {
         Color[] col = new Color[] {Color.white, Color.red, Color.blue,
                                    Color.green, Color.yellow, Color.magenta,
                                    Color.cyan, Color.grey, Color.black,

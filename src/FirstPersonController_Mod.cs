@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class FirstPersonController_Mod : MonoBehaviour {
+    public bool allowMouseLook = true;
+}
