@@ -43,8 +43,8 @@ public class Scene {
         guis.brErrorIcon = Icon("brErrorIcon");
         guis.buildModeIcon = Icon("buildModeIcon");
         guis.shiftIcon = Icon("shiftIcon");
-        guis.brCountText = new GameObject("brCountText").AddComponent<Text>();
-        paintWindow = new GameObject("PaintSelector");
+        guis.brCountText = OnCanvas("brCountText").AddComponent<Text>();
+        paintWindow = OnCanvas("PaintSelector");
         guis.Wndw_PaintSelect = paintWindow;
         guis.colorPrev = paintWindow.AddComponent<Image>();
         guis.sldrRed = paintWindow.AddComponent<Slider>();
@@ -67,8 +67,14 @@ public class Scene {
         return textures;
     }
 
-    static Image Icon(string name) {
-        Image icon = new GameObject(name).AddComponent<Image>();
+    GameObject OnCanvas(string name) {
+        GameObject hud = new GameObject(name);
+        hud.transform.parent = canvas.transform;
+        return hud;
+    }
+
+    Image Icon(string name) {
+        Image icon = OnCanvas(name).AddComponent<Image>();
         icon.material = new Material { name = name };
         return icon;
     }
