@@ -13,7 +13,7 @@ public class Scene {
     public readonly GUIs guis;
     public readonly OctreeStruct octree;
     public readonly FloorGen floor;
-    public static readonly string[] gridTypes = { "X", "D", "U", "B" };
+    static readonly string[] gridTypes = { "X", "D", "U", "B" };
 
     public Scene() {
         Host.Reset();

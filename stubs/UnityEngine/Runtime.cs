@@ -92,12 +92,7 @@ namespace UnityEngine {
         }
 
         static void Call(MonoBehaviour behaviour, string method) {
-            MethodInfo info = behaviour.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            try {
-                info?.Invoke(behaviour, null);
-            } catch (TargetInvocationException e) {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-            }
+            behaviour.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(behaviour, null);
         }
 
         // Runs the coroutine to its next yield, as StartCoroutine does, and keeps it until its wait is over.
