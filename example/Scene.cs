@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// prefab would hold it; Place builds with it as the player's building does in the full game.
 /// </summary>
 public class Scene {
-    public readonly GameObject scripts, player, canvas, paintWindow, brick;
+    public readonly GameObject player, canvas, paintWindow, brick;
     public readonly Building building;
     public readonly GameDebug gameDebug;
     public readonly GUIs guis;
@@ -25,7 +25,7 @@ public class Scene {
         player = new GameObject("Player");
         player.AddComponent<FirstPersonController_Mod>();
 
-        scripts = new GameObject("Scripts");
+        GameObject scripts = new GameObject("Scripts");
         building = scripts.AddComponent<Building>();
         gameDebug = scripts.AddComponent<GameDebug>();
         guis = scripts.AddComponent<GUIs>();
