@@ -654,10 +654,9 @@ public class OctreeStruct : MonoBehaviour {
                     newMCRM.enabled = true;
                     newMCRM.inflateMesh = true;
                     newMCRM.convex = true;
-                    Vector3 uncalibHitPoint =  hitPoint - brDataFinalReturn.position;
                     Rigidbody newRb = rmBrClone.AddComponent<Rigidbody>();
                     newRb.mass = brDataFinalReturn.mass;
-                    newRb.AddForceAtPosition(force, uncalibHitPoint);
+                    newRb.AddForceAtPosition(force, hitPoint);
                     // Frees the brick's grid cells so new bricks can be placed where it was.
                     Mesh[][] gridMeshList = new Mesh[][] { brCollData.gridMeshes_X, brCollData.gridMeshes_D, brCollData.gridMeshes_U, brCollData.gridMeshes_B };
                     for (int i = 0; i < 4; i++) {
@@ -817,8 +816,7 @@ public class OctreeStruct : MonoBehaviour {
                     for (int i = 0; i < gCount; i++) {
                         Mesh gridPlane = gridList[i];
                         Bounds gridBnds = gridPlane.bounds;
-                        // This containment test has no padding, unlike the first pass.
-                        Bounds gbOffsetPos = new Bounds(gridBnds.center + brPos, gridBnds.size);
+                        Bounds gbOffsetPos = new Bounds(gridBnds.center + brPos, gridBnds.size + new Vector3(0.01f, 0.01f, 0.01f));
                         if (gbOffsetPos.Contains(hitpoint)) {
                             foundBrick = true;
                             hasGridBrickSub = true;
@@ -950,7 +948,7 @@ public class OctreeStruct : MonoBehaviour {
                 }
                 // Starts a new build mesh once the combined vertex count would reach the limit.
                 // The older mesh stays in meshes, but meshGOobj now points only at the new one.
-                if (brmhClass.meshGOobj == null || mshLen + lenBrick >= 655535) {
+                if (brmhClass.meshGOobj == null || mshLen + lenBrick >= 65535) {
                     brMeshGO = CreateBuildMesh();
                     brmhClass.meshGOobj = brMeshGO;
                     brmhClass.meshes.Add(brMeshGO.GetComponent<MeshFilter>().mesh);
@@ -1223,6 +1221,7 @@ public class OctreeStruct : MonoBehaviour {
             if (brBnds.min.IsLesserOrEqual(brgdClass.bounds.min) && brBnds.max.IsGreaterOrEqual(brgdClass.bounds.max)) {
                 brgdClass.brickID = -1;
                 brgdClass.gridT = string.Empty;
+                brgdClass.brBounds = new Bounds();
             } else if (rs.y > 0.2f) {
                 if (brgdClass.subNodes == null || brgdClass.subNodes.Length == 0) {
                     brgdClass.subNodes = new BrGrid[8];

@@ -68,6 +68,7 @@ public class OctreeStructTests {
         Assert.True(octree.GetBrick(octree.Octree, new Vector3(0.2f, 0.3f, -0.2f)).size == origin);
         octree.RemoveFromBrGridTree(octree.Octree, part, octree.Octree.bounds.min, octree.Octree.bounds.size);
         Assert.Equal(("", -1), (cell.gridT, cell.brickID));
+        Assert.True(octree.GetBrick(octree.Octree, new Vector3(0.2f, 0.1f, -0.2f)).size == origin);
         Assert.Equal(0, scene.Place(origin, Color.red));
     }
 
@@ -106,6 +107,15 @@ public class OctreeStructTests {
     }
 
     [Fact]
+    public void AFullBuildMeshIsFollowedByANewOne() {
+        // Two bricks of 33000 vertices pass the 65535 that a 16-bit indexed mesh holds.
+        scene.brick.GetComponent<MeshFilter>().mesh.vertices = new Vector3[33000];
+        scene.Place(origin, Color.red);
+        scene.Place(new Vector3(1, 0, 0), Color.red);
+        Assert.Equal(2, GameObject.FindGameObjectsWithTag("BuildMeshGO").Length);
+    }
+
+    [Fact]
     public void RepaintBrickRecoloursOnlyTheHitBrickAndKeepsIt() {
         scene.Place(origin, Color.red);
         scene.Place(new Vector3(1, 0, 0), Color.blue);
@@ -113,6 +123,10 @@ public class OctreeStructTests {
         Assert.True(octree.RepaintBrick(octree.Octree_Mesh, hit, Color.green, octree.GetBrick(octree.Octree, hit)));
         Assert.All(BrickColors(0), c => Assert.Equal(Color.green, c));
         Assert.All(BrickColors(1), c => Assert.Equal(Color.blue, c));
+        // A hit on the side face, a rounding step outside the brick.
+        Vector3 face = new Vector3(1.25f, 0.3f, 0.504f);
+        Assert.True(octree.RepaintBrick(octree.Octree_Mesh, face, Color.yellow, octree.GetBrick(octree.Octree, face)));
+        Assert.All(BrickColors(1), c => Assert.Equal(Color.yellow, c));
         KnockLoose(new Vector3(1, 0.3f, 0));
         Assert.All(BrickColors(0), c => Assert.Equal(Color.green, c));
     }
