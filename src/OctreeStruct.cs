@@ -28,7 +28,7 @@ public class OctreeStruct : MonoBehaviour {
     private GameDebug GameDebug;
     private GUIs GUIs;
     /// <summary>
-    /// These values match the plain integers CheckBrGrid returns.
+    /// CheckBrGrid returns these values as plain integers.
     /// </summary>
     private enum BrickErrors {
         success = 0,
@@ -338,7 +338,7 @@ public class OctreeStruct : MonoBehaviour {
     public int CheckBrGrid(Mesh[][] brGridArr, string[] gridTArr, Vector3 brOffset) {
         // Anything below the ground plane is rejected before any tree lookup.
         if (brOffset.y < 0) {
-            return 3; //buried
+            return (int)BrickErrors.buried;
         }
         bool below = false;
         bool above = false;
@@ -362,7 +362,7 @@ public class OctreeStruct : MonoBehaviour {
                             // Any taken cell ends the check at once. Support is only judged when
                             // none of the brick's cells overlap.
                             if (checkT != null && checkT != string.Empty) {
-                                return 1; //overlapping
+                                return (int)BrickErrors.overlap;
                             }
                             
                             switch (hitT) {
@@ -410,9 +410,9 @@ public class OctreeStruct : MonoBehaviour {
         // One supported sample anywhere is enough. A brick with no grid planes produces no samples
         // and is reported as floating.
         if (!below && !above) {
-            return 2; //floating above ground
+            return (int)BrickErrors.floating;
         } else {
-            return 0; //success
+            return (int)BrickErrors.success;
         }
     }
 
