@@ -527,7 +527,7 @@ public class OctreeStruct : MonoBehaviour {
                 int brCount = brList.Count;
                 bool foundBrick = false;
                 int foundIndex = 0;
-                BrickDataClone brDataFinalReturn = null;
+                BrickDataClone foundBrData = null;
                 List<Vector3> vertGList = new List<Vector3>();
                 List<Vector2> uvGList = new List<Vector2>();
                 List<int> trisGList = new List<int>();
@@ -556,7 +556,7 @@ public class OctreeStruct : MonoBehaviour {
                             foundBrick = true;
                             hasGridBrickSub = true;
                             foundIndex = k;
-                            brDataFinalReturn = brData;
+                            foundBrData = brData;
                             break;
                         }
                     }
@@ -578,14 +578,14 @@ public class OctreeStruct : MonoBehaviour {
                         int trisSPLen = trisSP.Length;
                         
                         int[] trisOrig = brMeshData.trisRef;
-                        int[] vtClrTrisOrig = brMeshData.vClrTrisRef;
-                        int[] vClrTrisOrig = brMeshData.vtClrTrisRef;
+                        int[] vClrTrisOrig = brMeshData.vClrTrisRef;
+                        int[] vtClrTrisOrig = brMeshData.vtClrTrisRef;
                         int trisOrigLen = trisOrig.Length;
-                        int vtClrTrisOrigLen = vtClrTrisOrig.Length;
                         int vClrTrisOrigLen = vClrTrisOrig.Length;
+                        int vtClrTrisOrigLen = vtClrTrisOrig.Length;
                         int[] trisP = new int[trisOrigLen];
-                        int[] trisVClrP = new int[vtClrTrisOrigLen];
-                        int[] vTrisVClrP = new int[vClrTrisOrigLen];
+                        int[] vClrTrisP = new int[vClrTrisOrigLen];
+                        int[] vtClrTrisP = new int[vtClrTrisOrigLen];
 
                         Color[] colorsOrig = brMeshData.colorsRef;
                         int colorsPLen = colorsOrig.Length;
@@ -598,11 +598,11 @@ public class OctreeStruct : MonoBehaviour {
                         for (int i = 0; i < trisOrigLen; i++) {
                             trisP[i] = trisOrig[i] + vstart;
                         }
-                        for (int i = 0; i < vtClrTrisOrigLen; i++) {
-                            trisVClrP[i] = vtClrTrisOrig[i] + vstart;
-                        }
                         for (int i = 0; i < vClrTrisOrigLen; i++) {
-                            vTrisVClrP[i] = vClrTrisOrig[i] + vstart;
+                            vClrTrisP[i] = vClrTrisOrig[i] + vstart;
+                        }
+                        for (int i = 0; i < vtClrTrisOrigLen; i++) {
+                            vtClrTrisP[i] = vtClrTrisOrig[i] + vstart;
                         }
                         for (int i = 0; i < vlenSP; i++) {
                             vertsSP[i] += brPos;
@@ -626,8 +626,8 @@ public class OctreeStruct : MonoBehaviour {
                         } else {
                             trisGList.AddRange(trisP);
                         }
-                        trisGList.AddRange(trisVClrP);
-                        trisVClrGList.AddRange(vTrisVClrP);
+                        trisGList.AddRange(vClrTrisP);
+                        trisVClrGList.AddRange(vtClrTrisP);
                         vertGList.AddRange(vertsP);
                         uvGList.AddRange(renderMesh.uv);
                         colorGList.AddRange(colorsP);
@@ -637,10 +637,10 @@ public class OctreeStruct : MonoBehaviour {
                     }
                 }
                 if (foundBrick) {
-                    GameObject physBrick = brDataFinalReturn.refBrick;
-                    Vector3 brickMove = brDataFinalReturn.position;
-                    int rotNum = brDataFinalReturn.rotationID;
-                    GameObject rmBrClone = Building.CloneBrick(physBrick, brickMove, brDataFinalReturn.color, rotNum);
+                    GameObject physBrick = foundBrData.refBrick;
+                    Vector3 brickMove = foundBrData.position;
+                    int rotNum = foundBrData.rotationID;
+                    GameObject rmBrClone = Building.CloneBrick(physBrick, brickMove, foundBrData.color, rotNum);
                     rmBrClone.name = "Physics Brick";
                     rmBrClone.transform.parent = Building.objsToRemove.transform;
                     // The lifetime starts now. ClearPhysicsObjs destroys the clone after 20
@@ -655,7 +655,7 @@ public class OctreeStruct : MonoBehaviour {
                     newMCRM.inflateMesh = true;
                     newMCRM.convex = true;
                     Rigidbody newRb = rmBrClone.AddComponent<Rigidbody>();
-                    newRb.mass = brDataFinalReturn.mass;
+                    newRb.mass = foundBrData.mass;
                     newRb.AddForceAtPosition(force, hitPoint);
                     // Frees the brick's grid cells so new bricks can be placed where it was.
                     Mesh[][] gridMeshList = new Mesh[][] { brCollData.gridMeshes_X, brCollData.gridMeshes_D, brCollData.gridMeshes_U, brCollData.gridMeshes_B };
@@ -780,14 +780,14 @@ public class OctreeStruct : MonoBehaviour {
                     int vlenP = vertsP.Length;
                     int vstart = vertGList.Count;
                     int[] trisOrig = brMeshData.trisRef;
-                    int[] vtClrTrisOrig = brMeshData.vClrTrisRef;
-                    int[] vClrTrisOrig = brMeshData.vtClrTrisRef;
+                    int[] vClrTrisOrig = brMeshData.vClrTrisRef;
+                    int[] vtClrTrisOrig = brMeshData.vtClrTrisRef;
                     int trisOrigLen = trisOrig.Length;
-                    int vtClrTrisOrigLen = vtClrTrisOrig.Length;
                     int vClrTrisOrigLen = vClrTrisOrig.Length;
+                    int vtClrTrisOrigLen = vtClrTrisOrig.Length;
                     int[] trisP = new int[trisOrigLen];
-                    int[] trisVClrP = new int[vtClrTrisOrigLen];
-                    int[] vTrisVClrP = new int[vClrTrisOrigLen];
+                    int[] vClrTrisP = new int[vClrTrisOrigLen];
+                    int[] vtClrTrisP = new int[vtClrTrisOrigLen];
                     
                     Color[] colorsOrig = brMeshData.colorsRef;
                     int colorsPLen = colorsOrig.Length;
@@ -799,11 +799,11 @@ public class OctreeStruct : MonoBehaviour {
                     for (int i = 0; i < trisOrigLen; i++) {
                         trisP[i] = trisOrig[i] + vstart;
                     }
-                    for (int i = 0; i < vtClrTrisOrigLen; i++) {
-                        trisVClrP[i] = vtClrTrisOrig[i] + vstart;
-                    }
                     for (int i = 0; i < vClrTrisOrigLen; i++) {
-                        vTrisVClrP[i] = vClrTrisOrig[i] + vstart;
+                        vClrTrisP[i] = vClrTrisOrig[i] + vstart;
+                    }
+                    for (int i = 0; i < vtClrTrisOrigLen; i++) {
+                        vtClrTrisP[i] = vtClrTrisOrig[i] + vstart;
                     }
 
                     List<Mesh> gridList = new List<Mesh>();
@@ -848,8 +848,8 @@ public class OctreeStruct : MonoBehaviour {
                     } else {
                         trisGList.AddRange(trisP);
                     }
-                    trisGList.AddRange(trisVClrP);
-                    trisVClrGList.AddRange(vTrisVClrP);
+                    trisGList.AddRange(vClrTrisP);
+                    trisVClrGList.AddRange(vtClrTrisP);
                     vertGList.AddRange(vertsP);
                     uvGList.AddRange(renderMesh.uv);
                     tanGList.AddRange(renderMesh.tangents);
@@ -998,18 +998,18 @@ public class OctreeStruct : MonoBehaviour {
 
             Vector3 centerOffset = new Vector3(0, newMaxSize.y / 2, 0);
             Bounds pBounds = new Bounds(centerOffset, newMaxSize);
-            BrMesh brgdClass = new BrMesh();
-            brgdClass.subNodes = new BrMesh[8];
-            brgdClass.bounds = pBounds;
-            brgdClass.meshes = new List<Mesh>();
+            BrMesh brmhClass = new BrMesh();
+            brmhClass.subNodes = new BrMesh[8];
+            brmhClass.bounds = pBounds;
+            brmhClass.meshes = new List<Mesh>();
             for (int n = 0; n < 8; n++) {
                 //distances from center
                 Vector3 subMin = new Vector3(xArray[n], yArray[n], zArray[n]);
                 Bounds bounds = new Bounds(centerOffset + subMin + halfSize, newsize);
-                brgdClass.subNodes[n] = new BrMesh();
-                brgdClass.subNodes[n].subNodes = new BrMesh[8];
-                brgdClass.subNodes[n].bounds = bounds;
-                brgdClass.subNodes[n].meshes = new List<Mesh>();
+                brmhClass.subNodes[n] = new BrMesh();
+                brmhClass.subNodes[n].subNodes = new BrMesh[8];
+                brmhClass.subNodes[n].bounds = bounds;
+                brmhClass.subNodes[n].meshes = new List<Mesh>();
                 for (int i1 = 0; i1 < 8; i1++) {
                     //distances within octree
                     Vector3 nextSubMin = new Vector3(xArr[i1], yArr[i1], zArr[i1]);
@@ -1019,14 +1019,14 @@ public class OctreeStruct : MonoBehaviour {
                             bool minComp = nextBounds.min == newTree.subNodes[j].bounds.min;
                             bool maxComp = nextBounds.max == newTree.subNodes[j].bounds.max;
                             if (minComp && maxComp) {
-                                brgdClass.subNodes[n].subNodes[i1] = newTree.subNodes[j];
+                                brmhClass.subNodes[n].subNodes[i1] = newTree.subNodes[j];
                                 break;
                             }
                         }
                     }
                 }
             }
-            newTree = brgdClass;
+            newTree = brmhClass;
         }
         Octree_Mesh = newTree;
     }
@@ -1180,13 +1180,13 @@ public class OctreeStruct : MonoBehaviour {
 
 
         ///<summary>Assign to and refresh the MeshCollider of the target build mesh</summary>
-        MeshCollider towerMC = buildMeshGO.GetComponent<MeshCollider>();
+        MeshCollider buildMeshMC = buildMeshGO.GetComponent<MeshCollider>();
         // Setting null and then reassigning, plus the disable and enable, makes the collider
         // rebuild from the changed mesh.
-        towerMC.sharedMesh = null;
-        towerMC.sharedMesh = wholeCombMesh;
-        towerMC.enabled = false;
-        towerMC.enabled = true;
+        buildMeshMC.sharedMesh = null;
+        buildMeshMC.sharedMesh = wholeCombMesh;
+        buildMeshMC.enabled = false;
+        buildMeshMC.enabled = true;
     }
     /// <summary>
     /// Physics bricks live for 20 seconds from spawnTime. Each destroyed one lowers the displayed
