@@ -1045,7 +1045,6 @@ public class OctreeStruct : MonoBehaviour {
         mf.mesh = cMesh;
         mr.materials = brMatArray;
         mc.sharedMesh = new Mesh();
-        mc.sharedMesh = brMeshGO.GetComponent<MeshCollider>().sharedMesh;
         return brMeshGO;
     }
     /// <summary>
@@ -1153,15 +1152,15 @@ public class OctreeStruct : MonoBehaviour {
         Vector3[] verts = wholeCombMesh.vertices;
         int[] tris = wholeCombMesh.triangles;
         int vertsLen = verts.Length;
-        ///<summary>Initializing new Vector3 & int lists</summary>
+        // Initializing new Vector3 & int lists
         List<Vector3> vertsNewList = new List<Vector3>();
         List<int> trisNewList = new List<int>();
 
-        ///<summary>Copying original vertices and triangles to new lists</summary>
+        // Copying original vertices and triangles to new lists
         vertsNewList.AddRange(verts);
         trisNewList.AddRange(tris);
 
-        ///<summary>Adding new mesh</summary>
+        // Adding new mesh
         for (int i = 0; i < lenNMesh; i++) {
             vertsNewList.Add(newMesh.vertices[i] + brickMove);
         }
@@ -1170,16 +1169,14 @@ public class OctreeStruct : MonoBehaviour {
         }
         Vector3[] vertNews = vertsNewList.ToArray();
         int[] trisNews = trisNewList.ToArray();
-        ///<summary>
-        /// Resetting the vertex count to 0, then assigning new values;
-        /// Basic law: Assigning vertex count must come before tris
-        /// </summary>
+        // Resetting the vertex count to 0, then assigning new values;
+        // Basic law: Assigning vertex count must come before tris
         wholeCombMesh.Clear();
         wholeCombMesh.vertices = vertNews;
         wholeCombMesh.triangles = trisNews;
 
 
-        ///<summary>Assign to and refresh the MeshCollider of the target build mesh</summary>
+        // Assign to and refresh the MeshCollider of the target build mesh
         MeshCollider buildMeshMC = buildMeshGO.GetComponent<MeshCollider>();
         // Setting null and then reassigning, plus the disable and enable, makes the collider
         // rebuild from the changed mesh.
@@ -1196,10 +1193,7 @@ public class OctreeStruct : MonoBehaviour {
         GameObject[] physicsObjs = GameObject.FindGameObjectsWithTag("PhysicsBrick");
         foreach (GameObject physObj in physicsObjs) {
             BrickData bd = physObj.GetComponent<BrickData>();
-            float st = bd.spawnTime;
-            float ct = Time.timeSinceLevelLoad;
-            float ck = ct - st;
-            if (ck > 20) {
+            if (Time.timeSinceLevelLoad - bd.spawnTime > 20) {
                 Destroy(physObj);
                 brCount--;
                 GUIs.UpdateBrCount(brCount);
