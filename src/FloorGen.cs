@@ -44,20 +44,20 @@ public class FloorGen : MonoBehaviour {
         chSize = Mathf.Clamp(Mathf.Floor(chSize/16)*16, 32, 1024);
         
         float rangeRad = chRadRel*chSize;
-        float eRad = (chRadRel+chRadRel+1)*chSize;
+        float rangeDiam = (chRadRel+chRadRel+1)*chSize;
         // At chRad 15 this is 31*31 = 961 tiles and 3844 vertices, below the 65535 limit of 16-bit
         // mesh indices.
-        int chunssp = (int)Mathf.Pow(chRadRel+chRadRel+1, 2);                   //square of the diameter
-        float np = chSize*2;
+        int tileCount = (int)Mathf.Pow(chRadRel+chRadRel+1, 2);                   //square of the diameter
+        float uvMax = chSize*2;
         
         // Arrays are sized for the full square, so in round mode the tiles outside the circle
         // leave their entries at zero.
-        int chunNormals = chunssp * 4;     
-        Vector3[] VerticeArray = new Vector3[chunNormals];
-		Vector2[] UVArray = new Vector2[chunNormals];
-        Color[] colorArray = new Color[chunNormals];
-        Vector4[] tangentArray = new Vector4[chunNormals];
-        int[] triangleArray = new int[chunssp*6];
+        int vertexCount = tileCount * 4;     
+        Vector3[] VerticeArray = new Vector3[vertexCount];
+		Vector2[] UVArray = new Vector2[vertexCount];
+        Color[] colorArray = new Color[vertexCount];
+        Vector4[] tangentArray = new Vector4[vertexCount];
+        int[] triangleArray = new int[tileCount*6];
         
         int vertIndex = 0;
         int uvIndex = 0;
@@ -68,8 +68,8 @@ public class FloorGen : MonoBehaviour {
         float posX = (Mathf.Floor(Camera.main.transform.position.x/chSize)*chSize);
         float posZ = (Mathf.Floor(Camera.main.transform.position.z/chSize)*chSize);
 
-        for(float z = -1*rangeRad; z <= rangeRad; z+=chSize) {
-            for(float x = -1*rangeRad; x <= rangeRad; x+=chSize) {
+        for(float z = -rangeRad; z <= rangeRad; z+=chSize) {
+            for(float x = -rangeRad; x <= rangeRad; x+=chSize) {
                 float finx = posX+x;
                 float finz = posZ+z;
                 // Round mode tests each tile's corner against the radius, not its center.
@@ -79,9 +79,9 @@ public class FloorGen : MonoBehaviour {
                     VerticeArray[vertIndex+2] = new Vector3(finx+chSize, 0, finz+chSize);
                     VerticeArray[vertIndex+3] = new Vector3(finx+chSize, 0, finz);
                     UVArray[uvIndex] = new Vector2(0f,0f);
-                    UVArray[uvIndex+1] = new Vector2(0f,np);
-                    UVArray[uvIndex+2] = new Vector2(np,np);
-                    UVArray[uvIndex+3] = new Vector2(np,0f);
+                    UVArray[uvIndex+1] = new Vector2(0f,uvMax);
+                    UVArray[uvIndex+2] = new Vector2(uvMax,uvMax);
+                    UVArray[uvIndex+3] = new Vector2(uvMax,0f);
                     colorArray[vertIndex] = refColorArr;
                     colorArray[vertIndex+1] = refColorArr;
                     colorArray[vertIndex+2] = refColorArr;
@@ -121,7 +121,7 @@ public class FloorGen : MonoBehaviour {
 
         // A slab 1 unit high whose top sits at y 0, covering the full square around the camera's
         // tile.
-        Col.size = new Vector3(eRad, 1, eRad);
+        Col.size = new Vector3(rangeDiam, 1, rangeDiam);
         Col.center = new Vector3(posX+chSize/2, -0.5f, posZ+chSize/2);
 
         // Runs after the build, so the first frame draws only the camera's tile.
