@@ -71,18 +71,18 @@ public class GUIs : MonoBehaviour {
         float g = sldrGreen.value;
         float b = sldrBlue.value;
         float a = sldrAlpha.value;
-        Color temp = new Color(r, g, b, a);
-        colorPrev.color = temp;
+        Color color = new Color(r, g, b, a);
+        colorPrev.color = color;
         // The preview always updates, but the brick is recoloured only while Building.brData is
         // set.
         if (Building.brData != null) {
-            Building.brData.color = temp;
-            Building.RecolorBrick(Building.brick, temp);
+            Building.brData.color = color;
+            Building.RecolorBrick(Building.brick, color);
         }
     }
-    public void ToggleWindow(string wndwToClose) {
+    public void ToggleWindow(string wndwName) {
         GameObject obj = null;
-        switch (wndwToClose) {
+        switch (wndwName) {
             case "PaintSelector": obj = Wndw_PaintSelect; break;
         }
         if (obj != null) {
