@@ -483,8 +483,8 @@ public class OctreeStruct : MonoBehaviour {
             bool hasGridBrick = false;
             if (brmhClass.bricks != null) {
                 List<BrickRef> brList = brmhClass.bricks;
-                int brCount = brList.Count;
-                for (int k = 0; k < brCount && !hasGridBrick; k++) {
+                int brListCount = brList.Count;
+                for (int k = 0; k < brListCount && !hasGridBrick; k++) {
                     BrickRef brRef = brList[k];
                     BrickDataClone brData = brRef.brData;
                     // rotationID selects which of the four mesh variants is in the built mesh.
@@ -524,7 +524,7 @@ public class OctreeStruct : MonoBehaviour {
                 // Second pass: rebuild this leaf's mesh from every brick except the hit one,
                 // because Unity meshes cannot drop a single brick's range in place.
                 List<BrickRef> brList = brmhClass.bricks;
-                int brCount = brList.Count;
+                int brListCount = brList.Count;
                 bool foundBrick = false;
                 int foundIndex = 0;
                 BrickDataClone foundBrData = null;
@@ -536,7 +536,7 @@ public class OctreeStruct : MonoBehaviour {
                 List<Vector4> tanGList = new List<Vector4>();
                 List<Vector3> vertSList = new List<Vector3>();
                 List<int> trisSList = new List<int>();
-                for (int k = 0; k < brCount; k++) {
+                for (int k = 0; k < brListCount; k++) {
                     BrickRef brRef = brList[k];
                     BrickDataClone brData = brRef.brData;
                     Vector3 brPos = brData.position;
@@ -722,8 +722,8 @@ public class OctreeStruct : MonoBehaviour {
             bool hasGridBrick = false;
             if (brmhClass.bricks != null) {
                 List<BrickRef> brList = brmhClass.bricks;
-                int brCount = brList.Count;
-                for (int k = 0; k < brCount && !hasGridBrick; k++) {
+                int brListCount = brList.Count;
+                for (int k = 0; k < brListCount && !hasGridBrick; k++) {
                     BrickRef brRef = brList[k];
                     BrickDataClone brData = brRef.brData;
                     BrickMeshDataClone brMeshData = brRef.brMeshData[brData.rotationID];
@@ -760,7 +760,7 @@ public class OctreeStruct : MonoBehaviour {
                 }
             } else {
                 List<BrickRef> brList = brmhClass.bricks;
-                int brCount = brList.Count;
+                int brListCount = brList.Count;
                 bool foundBrick = false;
                 int foundIndex = 0;
                 List<Vector3> vertGList = new List<Vector3>();
@@ -769,7 +769,7 @@ public class OctreeStruct : MonoBehaviour {
                 List<int> trisVClrGList = new List<int>();
                 List<Color> colorGList = new List<Color>();
                 List<Vector4> tanGList = new List<Vector4>();
-                for (int k = 0; k < brCount; k++) {
+                for (int k = 0; k < brListCount; k++) {
                     BrickRef brRef = brList[k];
                     BrickDataClone brData = brRef.brData;
                     Vector3 brPos = brData.position;
